@@ -134,6 +134,10 @@ public class ArenaTests
         Renderer single = Seen("AirShot(Clone)").Except(fan).Single();
         Assert.True(Vector3.Distance(Origin(single), Hands.rightHand.transform.position) < 0.01f);
         Assert.Equal(0.9f, P0.GetComponentInChildren<AirMaskAbility>().AmmoNormalized, 3);
+        // Shots that miss go away after their lifetime.
+        Action("AltFire").Release();
+        arena.Wait(3.1f);
+        Assert.Empty(Seen("AirShot(Clone)"));
     }
 
     [Fact]

@@ -48,6 +48,18 @@ public class ArenaTests
         return (MathF.Atan2(local.x, local.z) * 180f / MathF.PI, -MathF.Asin(local.y) * 180f / MathF.PI);
     }
 
+    // Player 0 takes the air mask, turns away and holds Fire for the given time; the log meanwhile.
+    private string HoldAirFire(float seconds)
+    {
+        TakeMask("air");
+        FaceAway();
+        return Log(() =>
+        {
+            Action("Fire").Press();
+            arena.Wait(seconds);
+        });
+    }
+
     private static Vector3 Velocity(Renderer shot) => shot.GetComponent<Rigidbody>().linearVelocity;
     private static Vector3 Origin(Renderer shot) => shot.transform.position - Velocity(shot) * Frame;
 
@@ -114,14 +126,7 @@ public class ArenaTests
     [Fact]
     public void AirMask_FiresAFanFromTheLeftHandAndOneShotFromTheRight()
     {
-        TakeMask("air");
-        FaceAway();
-
-        string log = Log(() =>
-        {
-            Action("Fire").Press();
-            arena.Wait(Frame);
-        });
+        string log = HoldAirFire(Frame);
         Renderer[] fan = Seen("AirShot(Clone)");
         Assert.Equal(new[] { -15f, 0f, 15f }, fan.Select(s => MathF.Round(AboutView(Velocity(s)).yaw)).OrderBy(y => y));
         Assert.All(fan, s => Assert.True(Vector3.Distance(Origin(s), Hands.leftHand.transform.position) < 0.01f));
@@ -143,14 +148,7 @@ public class ArenaTests
     [Fact]
     public void AirMask_DestroyedAfterItsLastVolley_ThenAnotherCanBeTaken()
     {
-        TakeMask("air");
-        FaceAway();
-
-        string log = Log(() =>
-        {
-            Action("Fire").Press();
-            arena.Wait(4.5f);
-        });
+        string log = HoldAirFire(4.5f);
         Assert.Equal(20, log.Split("[AIR MASK]").Length - 1);
         Assert.Contains("Ammo: 0/100", log);
         Assert.False(HasMask);

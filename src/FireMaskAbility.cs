@@ -54,19 +54,29 @@ public class FireMaskAbility : MonoBehaviour, IMaskAbility
     {
         if (!initialized) return;
 
-        // These lambdas are anonymous, and Disable only clears the flags; it does not unsubscribe
-        // them.
-        ownerInput.actions["Fire"].performed += ctx => firingSpread = true;
-        ownerInput.actions["Fire"].canceled += ctx => firingSpread = false;
-        ownerInput.actions["AltFire"].performed += ctx => firingW = true;
-        ownerInput.actions["AltFire"].canceled += ctx => firingW = false;
+        // Named methods, so Disable can remove the same delegates.
+        ownerInput.actions["Fire"].performed += StartSpread;
+        ownerInput.actions["Fire"].canceled += StopSpread;
+        ownerInput.actions["AltFire"].performed += StartW;
+        ownerInput.actions["AltFire"].canceled += StopW;
     }
 
     public void Disable()
     {
+        if (!initialized) return;
+
+        ownerInput.actions["Fire"].performed -= StartSpread;
+        ownerInput.actions["Fire"].canceled -= StopSpread;
+        ownerInput.actions["AltFire"].performed -= StartW;
+        ownerInput.actions["AltFire"].canceled -= StopW;
         firingSpread = false;
         firingW = false;
     }
+
+    private void StartSpread(InputAction.CallbackContext ctx) => firingSpread = true;
+    private void StopSpread(InputAction.CallbackContext ctx) => firingSpread = false;
+    private void StartW(InputAction.CallbackContext ctx) => firingW = true;
+    private void StopW(InputAction.CallbackContext ctx) => firingW = false;
 
     private void Update()
     {

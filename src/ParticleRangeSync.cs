@@ -37,8 +37,9 @@ public class ParticleRangeSync : MonoBehaviour
         if (speed <= 0) speed = 1f;
 
         // Particles live just long enough to cover the range. With a range of 12 and a speed of
-        // 20, that is 0.6 s.
-        main.startLifetime = range / speed;
+        // 20, that is 0.6 s. With the cone scale the z scale already stretches travel to the
+        // range, so they cover one local unit.
+        main.startLifetime = useConeScale ? 1f / speed : range / speed;
 
         // === FORMA CÓNICA ===
         if (useConeScale)

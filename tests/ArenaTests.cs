@@ -176,6 +176,12 @@ public class ArenaTests
         Assert.Equal(12, Seen("Fireball(Clone)").Length);
         arena.Wait(0.1f);
         Assert.Empty(Seen("Fireball(Clone)"));
+
+        // Disabled, the mask no longer answers the button.
+        P0.GetComponentInChildren<FireMaskAbility>().Disable();
+        Action("Fire").Press();
+        arena.Wait(0.3f);
+        Assert.Empty(Seen("Fireball(Clone)"));
     }
 
     [Fact]
@@ -257,12 +263,15 @@ public class ArenaTests
         TakeMask("spray");
         ParticleRangeSync sync = P0.GetComponentInChildren<ParticleRangeSync>();
 
+        // Speed 5 for the lifetime, stretched by the z scale, reaches the range once.
+        float Reach(ParticleSystem ps) => 5f * ps.main.startLifetime.constant * ps.transform.localScale.z;
+
         Assert.Same(P0.transform, sync.fastParticles.transform.root);
-        Assert.Equal(12f / 5f, sync.fastParticles.main.startLifetime.constant, 3);
-        Assert.Equal(3f / 5f, sync.slowParticles.main.startLifetime.constant, 3);
+        Assert.Equal(12f, Reach(sync.fastParticles), 3);
+        Assert.Equal(3f, Reach(sync.slowParticles), 3);
         Assert.Equal(12f, sync.fastParticles.transform.localScale.z);
         sync.SetRanges(10f, 2f);
-        Assert.Equal(2f, sync.fastParticles.main.startLifetime.constant, 3);
+        Assert.Equal(10f, Reach(sync.fastParticles), 3);
         Assert.Equal(2f, sync.slowParticles.transform.localScale.z);
     }
 

@@ -36,9 +36,9 @@ public class ParticleRangeSync : MonoBehaviour
         // Prevents division by zero; a speed of zero or less is treated as 1.
         if (speed <= 0) speed = 1f;
 
-        // Particles live just long enough to cover the range. With a range of 12 and a speed of
-        // 20, that is 0.6 s. With the cone scale the z scale already stretches travel to the
-        // range, so they cover one local unit.
+        // Particles live just long enough to cover the range. Without the cone scale, a range of
+        // 12 at a speed of 20 takes 0.6 s; with it, the z scale already stretches travel to the
+        // range, so one local unit is enough.
         main.startLifetime = useConeScale ? 1f / speed : range / speed;
 
         // === FORMA CÓNICA ===
